@@ -19,7 +19,8 @@ namespace CALRIBEX.LANVARO
 
         public static int Main(string[] args)
         {
-            EntityStore.Open(Environment.GetEnvironmentVariable("MQ_DATABASE") ?? "mq.db");
+            var database = Environment.GetEnvironmentVariable("MQ_DATABASE") ?? "mq.db";
+            EntityStore.Open(database);
             var manager = new VirtualAssistantManagerProfile();
 
             try
@@ -27,7 +28,7 @@ namespace CALRIBEX.LANVARO
                 switch (args.FirstOrDefault())
                 {
                     case "run" when args.Length == 1:
-                        Program.Run();
+                        Program.Run(database);
                         return 0;
                     case "bot" when args.Length == 4:
                         Program.Require(manager.CanCreate(typeof(Bot)), "the manager may not create bots");
@@ -69,9 +70,9 @@ namespace CALRIBEX.LANVARO
 
         /// <summary>
         /// Run
-        /// Applies the message poller every few seconds until stopped
+        /// Applies the message poller every few seconds until stopped, each time on a freshly opened store so that it sees what the manager saved
         /// </summary>
-        private static void Run()
+        private static void Run(string database)
         {
             Console.WriteLine("polling the bots every 3 seconds; stop with Ctrl+C");
 
@@ -79,6 +80,7 @@ namespace CALRIBEX.LANVARO
             {
                 try
                 {
+                    EntityStore.Open(database);
                     new TelegramMessagePoller().Apply();
                 }
                 catch (Exception e)
