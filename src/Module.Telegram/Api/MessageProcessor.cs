@@ -31,11 +31,7 @@ namespace CALRIBEX.LANVARO.Api.Telegram
 
             if (message.Type == MessageType.Command)
             {
-                if (!bot.IsRegistered(member))
-                {
-                    bot.Register(member);
-                }
-
+                bot.Register(member);
                 member.Channel.SendTemplate(bot, culture, Resources.Bot.ResourceManager, "Start", member);
             }
             else if (bot.HasAccess(member) && message.Type == MessageType.Photo && bot.CanSendMedia(member) && string.IsNullOrEmpty(message.Text))
