@@ -11,6 +11,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json;
 using System.Text.Json.Serialization;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace TelegramBotApi
@@ -107,7 +108,7 @@ namespace TelegramBotApi
                     }
 
                     var from = new { message.id, is_bot = false, message.first_name, message.last_name, message.username, message.language_code };
-                    var update = new Update(++updateId, new { message_id = ++bot.MessageId, date = DateTimeOffset.UtcNow.ToUnixTimeSeconds(), from, chat = new { message.id, type = "private" }, message.text, message.caption, photo });
+                    var update = new Update(Interlocked.Increment(ref updateId), new { message_id = ++bot.MessageId, date = DateTimeOffset.UtcNow.ToUnixTimeSeconds(), from, chat = new { message.id, type = "private" }, message.text, message.caption, photo });
                     bot.Updates.Add(update);
                     return BotApiServer.Ok(update);
                 }
