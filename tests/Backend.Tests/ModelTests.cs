@@ -3,20 +3,27 @@ using CALRIBEX.LANVARO.Meta.Security.UserProfile;
 using CALRIBEX.LANVARO.Model;
 using CALRIBEX.LANVARO.Model.Communication;
 using CALRIBEX.LANVARO.Model.Telegram;
+using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
+using System.IO;
 using System.Linq;
 using Xunit;
 
 namespace Backend.Tests
 {
-    public class ModelTests
+    public sealed class ModelTests : IDisposable
     {
         private readonly string database = TelegramServer.FreshStore();
 
         internal static Bot NewBot(string name)
         {
             return new Bot { Name = name, PublicName = name + " assistant", ApiKey = "1:" + name, Settings = new BotSettings() };
+        }
+
+        public void Dispose()
+        {
+            File.Delete(this.database);
         }
 
         private static BotMember NewMember(string telegramId, bool access)

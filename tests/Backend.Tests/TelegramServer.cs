@@ -65,6 +65,7 @@ namespace Backend.Tests
         public void Dispose()
         {
             this.server.DisposeAsync().AsTask().Wait();
+            File.Delete(this.Database);
         }
     }
 }
